@@ -253,8 +253,8 @@ namespace Torritix.TechHub.Plugins
                         BthPort64Address = bluetoothRadioData.Item5,
                         MacAddress = bluetoothRadioData.Item1,
                         DeviceLocation = deviceObj.Location,
-                        RadioOn = bluetoothRadioData.Item3,
-                        RadioConnected = bluetoothRadioData.Item4,
+                        RadioOn = bluetoothRadioData.Item4,
+                        RadioConnected = bluetoothRadioData.Item3,
                         PowerStatus = PowerStatusHelper.GetCurrentPowerStatus(),
                     },
                 };
