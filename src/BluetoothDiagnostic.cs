@@ -180,8 +180,6 @@ namespace Torritix.TechHub.Plugins
                     progressData.REKey = "Network_Bluetooth_" + (progressData.StatusCode);
                     progress?.Report(progressData.Clone());
                     _log.Debug($"{nameof(BluetoothDiagnostic)}: Starting execution of {nameof(RunTestAsync)}: {percentProgress}% done");
-                    // This callback is built but never handed to the UI engine here, so the
-                    // progress it reports stays at its start value.
                     updateDiagnosticProgress ??= new RunTestCallback((CallbackData cbd) =>
                     {
                         progressData.Progress = cbd.PercentageComplete;
@@ -193,7 +191,7 @@ namespace Torritix.TechHub.Plugins
                     // result.
                     if (UiEngineInterfaceProxy != null)
                     {
-                         await UiEngineInterfaceProxy.InvokeUI(IdmName, (ushort)BluetoothTestType.Scan, GetPnpDeviceId(itemId), null, cancellationToken);
+                         await UiEngineInterfaceProxy.InvokeUI(IdmName, (ushort)BluetoothTestType.Scan, GetPnpDeviceId(itemId), updateDiagnosticProgress, cancellationToken);
                          // Polls with no delay or timeout until the engine returns a non-empty
                          // status; cancellation does not stop this loop.
                          while (testFinalResult == "")
