@@ -1,7 +1,8 @@
 // Stands in for the wrapped native Bluetooth diagnostic, over the machine file.
+using System.Collections.Generic;
 using System.Linq;
-using Stubs;
 using Torritix.TechHub.Common.Utilities.WindowsPlatform;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 namespace BluetoothDiag
 {
@@ -12,10 +13,9 @@ namespace BluetoothDiag
         /// </summary>
         public string GetConfiguration()
         {
-            string bluetoothClass = WindowsNativeConstants.GUID_DEVCLASS_BLUETOOTH.ToString("B");
-            return string.Join("\n", MachineFile.Load().Devices
-                .Where(d => string.Equals(d.ClassGuid, bluetoothClass, System.StringComparison.OrdinalIgnoreCase))
-                .Select(d => $"{d.Service},Bluetooth_{d.DeviceId}"));
+            List<DeviceEnumeration.DeviceInformation> devices = new();
+            DeviceEnumeration.GetAllDevInfoForClassGuid(WindowsNativeConstants.GUID_DEVCLASS_BLUETOOTH.ToString("B"), devices);
+            return string.Join("\n", devices.Select(d => $"{d.Service},Bluetooth_{d.DeviceId}"));
         }
     }
 }
