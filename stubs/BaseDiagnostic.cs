@@ -71,7 +71,8 @@ namespace Torritix.TechHub.Common.Utilities.BaseClasses
             DeviceEnumeration.GetAllDevInfoForClassGuid(classGuid.ToString("B"), devices);
             return itemIds.Select(itemId =>
             {
-                DeviceEnumeration.DeviceInformation? device = devices.FirstOrDefault(d => d.DeviceId == GetPnpDeviceId(itemId));
+                string pnpDeviceId = GetPnpDeviceId(itemId);
+                DeviceEnumeration.DeviceInformation? device = devices.FirstOrDefault(d => d.DeviceId == pnpDeviceId);
                 return (itemId, device is not null, device is not null && device.ProblemCode != 0);
             }).ToList();
         }
