@@ -170,9 +170,14 @@ namespace Torritix.TechHub.Plugins
 
                         // Having no connected device is taken to mean the radio is off, so a radio
                         // that is on but idle also reports off.
-                        if (BluetoothFindFirstDevice(ref searchParams, ref device) == IntPtr.Zero)
+                        IntPtr deviceFind = BluetoothFindFirstDevice(ref searchParams, ref device);
+                        if (deviceFind == IntPtr.Zero)
                         {
                             isRadioOn = false;
+                        }
+                        else
+                        {
+                            BluetoothFindDeviceClose(deviceFind);
                         }
 
                         return Tuple.Create(macWhole, rInfo.Manufacturer, isRadioConnected, isRadioOn, nAddress);

@@ -65,5 +65,13 @@ namespace PInvoke
             bool found = searchParams.FReturnConnected && MachineFile.Load().Radio?.ConnectedDevices > 0;
             return found ? 1 : IntPtr.Zero;
         }
+
+        /// <summary>
+        /// Closes a search that BluetoothFindFirstDevice opened; false for a handle it did not return.
+        /// </summary>
+        public static bool BluetoothFindDeviceClose(IntPtr find)
+        {
+            return find != IntPtr.Zero;
+        }
     }
 }
