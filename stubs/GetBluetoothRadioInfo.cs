@@ -67,7 +67,7 @@ namespace PInvoke
         }
 
         /// <summary>
-        /// Closes a search that BluetoothFindFirstDevice opened; false for a handle it did not return.
+        /// Closes a search that BluetoothFindFirstDevice opened; false for the zero handle, which opens none.
         /// </summary>
         public static bool BluetoothFindDeviceClose(IntPtr find)
         {
