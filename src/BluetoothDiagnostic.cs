@@ -177,7 +177,7 @@ namespace Torritix.TechHub.Plugins
                 {
                     progressData.StatusCode = "D1314";
                     // Status code and key are fixed for the start report.
-                    progressData.REKey = "Network_Bluetooth_" + (progressData.StatusCode);
+                    progressData.REKey = "Network_Bluetooth_" + progressData.StatusCode;
                     progress?.Report(progressData.Clone());
                     _log.Debug($"{nameof(BluetoothDiagnostic)}: Starting execution of {nameof(RunTestAsync)}: {percentProgress}% done");
                     updateDiagnosticProgress ??= new RunTestCallback((CallbackData cbd) =>

@@ -147,7 +147,7 @@ namespace Torritix.TechHub.Plugins
                         // store address for later
                         nAddress = rInfo.Address;
                         // Formats the 48-bit address as 12 upper-case hex digits, zero padded.
-                        macWhole = nAddress.ToString("X" + 12);
+                        macWhole = nAddress.ToString("X12");
                         // Inserts a colon every two digits, stepping by 3 to skip the colon just
                         // added: "0011AABBCCDD" becomes "00:11:AA:BB:CC:DD".
                         for (int i = 2; i < macWhole.Length; macWhole = macWhole.Insert(i, ":"), i += 3) { }
@@ -198,7 +198,6 @@ namespace Torritix.TechHub.Plugins
                 // The first hardware id is the one parsed; an empty id list throws and is caught
                 // below, yielding null.
                 string HardwareId = deviceObj.HardwareIds[0];
-                string Name = deviceObj.Description;
                 string deviceId = deviceObj.DeviceId;
 
                 // When the instance id is blank, the DEV_ value from the hardware id is used
@@ -235,12 +234,12 @@ namespace Torritix.TechHub.Plugins
 
                 BluetoothDataEx bluetoothDataEx = new()
                 {
-                    ItemId = $"Bluetooth_{new string(deviceId)}",
+                    ItemId = $"Bluetooth_{deviceId}",
                     CollectionTime = DateTimeOffset.UtcNow,
                     IsTestable = deviceObj.Service != null && (deviceObj.Service.Contains("BTHUSB") || deviceObj.Service.Contains("BthMini")),
                     Info = new BluetoothDeviceInfo()
                     {
-                        Name = Name,
+                        Name = deviceObj.Description,
                         Description = "Bluetooth",
                         Manufacturer = deviceObj.Manufacturer,
                         HardwareIds = HardwareId,
