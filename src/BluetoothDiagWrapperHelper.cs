@@ -24,13 +24,13 @@ namespace Torritix.TechHub.Plugins
 
             // One record per line, fields split on commas; a null or non-string result leaves the
             // list empty.
-            string[]? foundItemIds = (_getConfiguration.Invoke(_wrapper, null) as string)?.Split("\n", StringSplitOptions.RemoveEmptyEntries);
+            string[]? itemRecords = (_getConfiguration.Invoke(_wrapper, null) as string)?.Split("\n", StringSplitOptions.RemoveEmptyEntries);
             List<string> validItemIds = new();
-            if (foundItemIds is not null && foundItemIds.Any())
+            if (itemRecords is not null && itemRecords.Any())
             {
-                foreach (string itemId in foundItemIds)
+                foreach (string itemRecord in itemRecords)
                 {
-                    string[] itemData = itemId.Split(",", StringSplitOptions.RemoveEmptyEntries);
+                    string[] itemData = itemRecord.Split(",", StringSplitOptions.RemoveEmptyEntries);
                     // Lines with fewer than two non-empty fields are skipped, so the result can be
                     // empty but never null.
                     if (itemData.Length >= 2)

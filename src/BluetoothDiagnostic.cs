@@ -97,9 +97,9 @@ namespace Torritix.TechHub.Plugins
             Guid guid = new BluetoothDiagnosticResult().Metadata.GetDatatypeGuid();
             // Yields one entry per requested id with its install and driver error state; the test
             // name and key here must match those used in the progress updates below.
-            var portStatusEntries = GetDeviceStatus(guid, itemIDs, progress, "Bluetooth - Functional Tests", "idiag.blutooth.test", arguments.AppProcessId, WindowsNativeConstants.GUID_DEVCLASS_BLUETOOTH, false);
+            var deviceStatusEntries = GetDeviceStatus(guid, itemIDs, progress, "Bluetooth - Functional Tests", "idiag.blutooth.test", arguments.AppProcessId, WindowsNativeConstants.GUID_DEVCLASS_BLUETOOTH, false);
 
-            if (!portStatusEntries.Any())
+            if (!deviceStatusEntries.Any())
             {
                 return new List<DiagnosticsDatatypeItem<BluetoothDiagnosticResult>>();
             }
@@ -107,12 +107,12 @@ namespace Torritix.TechHub.Plugins
             List<DiagnosticsDatatypeItem<BluetoothDiagnosticResult>> results = new();
 
             int deviceIndex = 1;
-            int totalDeviceCount = portStatusEntries.Count();
+            int totalDeviceCount = deviceStatusEntries.Count();
 
             // The proxy is kept in a field because RunTestAsync reads it instead of taking it as
             // an argument.
             UiEngineInterfaceProxy = arguments.UiEngineInterfaceProxy!;
-            foreach ((string deviceId, bool isInstalled, bool hasDriverError) in portStatusEntries)
+            foreach ((string deviceId, bool isInstalled, bool hasDriverError) in deviceStatusEntries)
             {
                 // Percentage after this device, e.g. the 2nd of 4 gives 50.
                 int progressPercentage = (int)((deviceIndex * 100.0) / totalDeviceCount);

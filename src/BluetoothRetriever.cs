@@ -194,7 +194,7 @@ namespace Torritix.TechHub.Plugins
             {
                 string VendorId = string.Empty;
                 string ProductId = string.Empty;
-                string[] longerIds = Array.Empty<string>();
+                string[] hardwareIdParts = Array.Empty<string>();
                 // The first hardware id is the one parsed; an empty id list throws and is caught
                 // below, yielding null.
                 string HardwareId = deviceObj.HardwareIds[0];
@@ -204,29 +204,29 @@ namespace Torritix.TechHub.Plugins
                 // instead, e.g. "X\VEN_12&DEV_34" gives "34".
                 if (string.IsNullOrWhiteSpace(deviceId) && HardwareId.Contains("DEV_"))
                 {
-                    longerIds = HardwareId.Split(new string[] { "DEV_", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                    hardwareIdParts = HardwareId.Split(new string[] { "DEV_", "&" }, StringSplitOptions.RemoveEmptyEntries);
                     // Splitting on both the marker and "&" puts the value right after the marker
                     // at index 1 only when the marker is preceded by other text.
-                    deviceId = longerIds.Length > 1 ? longerIds[1] : string.Empty;
+                    deviceId = hardwareIdParts.Length > 1 ? hardwareIdParts[1] : string.Empty;
                 }
 
                 if (HardwareId.Contains("VID_"))
                 {
-                    longerIds = HardwareId.Split(new string[] { "VID_", "&" }, StringSplitOptions.RemoveEmptyEntries);
-                    VendorId = longerIds.Length > 1 ? longerIds[1] : string.Empty;
+                    hardwareIdParts = HardwareId.Split(new string[] { "VID_", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                    VendorId = hardwareIdParts.Length > 1 ? hardwareIdParts[1] : string.Empty;
                 }
 
                 // VEN_ is a fallback used only when no VID_ value was found.
                 if (string.IsNullOrWhiteSpace(VendorId) && HardwareId.Contains("VEN_"))
                 {
-                    longerIds = HardwareId.Split(new string[] { "VEN_", "&" }, StringSplitOptions.RemoveEmptyEntries);
-                    VendorId = longerIds.Length > 1 ? longerIds[1] : string.Empty;
+                    hardwareIdParts = HardwareId.Split(new string[] { "VEN_", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                    VendorId = hardwareIdParts.Length > 1 ? hardwareIdParts[1] : string.Empty;
                 }
 
                 if (HardwareId.Contains("PID_"))
                 {
-                    longerIds = HardwareId.Split(new string[] { "PID_", "&" }, StringSplitOptions.RemoveEmptyEntries);
-                    ProductId = longerIds.Length > 1 ? longerIds[1] : string.Empty;
+                    hardwareIdParts = HardwareId.Split(new string[] { "PID_", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                    ProductId = hardwareIdParts.Length > 1 ? hardwareIdParts[1] : string.Empty;
                 }
 
                 string? driverName = string.IsNullOrEmpty(deviceObj.Service) ? null
@@ -312,8 +312,8 @@ namespace Torritix.TechHub.Plugins
 
                     if (string.IsNullOrWhiteSpace(deviceId) && HardwareId.Contains("DEV_"))
                     {
-                        var longerIds = HardwareId.Split(new string[] { "DEV_", "&" }, StringSplitOptions.RemoveEmptyEntries);
-                        deviceId = longerIds.Length > 1 ? longerIds[1] : string.Empty;
+                        var hardwareIdParts = HardwareId.Split(new string[] { "DEV_", "&" }, StringSplitOptions.RemoveEmptyEntries);
+                        deviceId = hardwareIdParts.Length > 1 ? hardwareIdParts[1] : string.Empty;
                     }
 
                     // Ids use the same "Bluetooth_" prefix as CollectData so items can be matched
